@@ -67,7 +67,7 @@ namespace qualania
             }
             if (!string.IsNullOrEmpty(ml.IconImage))
             {
-                string url = "url(" + ml.IconImage + ")";
+                string url = ml.IconImage;
                 writer.AddStyleAttribute(HtmlTextWriterStyle.BackgroundImage, url);
             }
             // Link Color
@@ -665,6 +665,216 @@ namespace qualania
                     this.Width_A = Unit.Parse(eff.ToString() + "px");
                 }
             }
+        }
+    }
+
+    [PersistChildren(true)]
+    [ParseChildren(false)]
+    [ToolboxData("<{0}:AMenu runat=server></{0}:AMenu>")]
+    public class AMenu : WebControl, INamingContainer
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public AMenu()
+            : base(HtmlTextWriterTag.Ul)
+        {
+        }
+
+        #region props - design time
+
+        // Design: Font size of the menu, used for sizing when in px
+        [Bindable(true)]
+        [Category("Appearance")]
+        [DefaultValue(typeof(Unit), "")]
+        [TypeConverter(typeof(UnitConverter))]
+        public virtual Unit FontSize
+        {
+            get { return GetUnit("FontSize", Unit.Empty); }
+            set { this.ViewState["FontSize"] = value; }
+        }
+
+        // Design: Margin of the top links
+        [Bindable(true)]
+        [Category("Layout")]
+        [DefaultValue(typeof(Unit), "2px")]
+        [TypeConverter(typeof(UnitConverter))]
+        public virtual Unit Margin
+        {
+            get { return GetUnit("Margin", Unit.Pixel(2)); }
+            set { this.ViewState["Margin"] = value; }
+        }
+
+        // Design: Indent of the top links
+        [Bindable(true)]
+        [Category("Layout")]
+        [DefaultValue(typeof(Unit), "16px")]
+        [TypeConverter(typeof(UnitConverter))]
+        public virtual Unit Indent
+        {
+            get { return GetUnit("Indent", Unit.Pixel(16)); }
+            set { this.ViewState["Indent"] = value; }
+        }
+
+        // Design: Width of the submenus
+        [Bindable(true)]
+        [Category("Layout")]
+        [DefaultValue(typeof(Unit), "190px")]
+        [TypeConverter(typeof(UnitConverter))]
+        public virtual Unit SubWidth
+        {
+            get { return GetUnit("SubWidth", Unit.Pixel(190)); }
+            set { this.ViewState["SubWidth"] = value; }
+        }
+
+        // Design: Margin of the submenu links
+        [Bindable(true)]
+        [Category("Layout")]
+        [DefaultValue(typeof(Unit), "2px")]
+        [TypeConverter(typeof(UnitConverter))]
+        public virtual Unit SubMargin
+        {
+            get { return GetUnit("SubMargin", Unit.Pixel(2)); }
+            set { this.ViewState["SubMargin"] = value; }
+        }
+
+        // Design: Indent of the submenu links
+        [Bindable(true)]
+        [Category("Layout")]
+        [DefaultValue(typeof(Unit), "16px")]
+        [TypeConverter(typeof(UnitConverter))]
+        public virtual Unit SubIndent
+        {
+            get { return GetUnit("SubIndent", Unit.Pixel(16)); }
+            set { this.ViewState["SubIndent"] = value; }
+        }
+
+        // Design: Borders of the top items and margins of their links
+        [Bindable(true)]
+        [Category("Appearance")]
+        [DefaultValue(true)]
+        public virtual bool Border
+        {
+            get
+            {
+                object o = this.ViewState["Border"];
+                return (o == null) || ((bool)o);
+            }
+            set { this.ViewState["Border"] = value; }
+        }
+
+        // Design: Link color under the pointer
+        [Bindable(true)]
+        [Category("Appearance")]
+        [DefaultValue(typeof(System.Drawing.Color), "")]
+        [TypeConverter(typeof(WebColorConverter))]
+        public virtual System.Drawing.Color ForeHover
+        {
+            get
+            {
+                object o = this.ViewState["ForeHover"];
+                return (o == null) ? System.Drawing.Color.Empty : (System.Drawing.Color)o;
+            }
+            set { this.ViewState["ForeHover"] = value; }
+        }
+
+        // Design: Link background under the pointer
+        [Bindable(true)]
+        [Category("Appearance")]
+        [DefaultValue(typeof(System.Drawing.Color), "")]
+        [TypeConverter(typeof(WebColorConverter))]
+        public virtual System.Drawing.Color BackHover
+        {
+            get
+            {
+                object o = this.ViewState["BackHover"];
+                return (o == null) ? System.Drawing.Color.Empty : (System.Drawing.Color)o;
+            }
+            set { this.ViewState["BackHover"] = value; }
+        }
+
+        // Design: Arrow image url of the items with a submenu
+        [Bindable(true)]
+        [Category("Appearance")]
+        [DefaultValue("")]
+        [UrlProperty]
+        public virtual string ArrowImage
+        {
+            get
+            {
+                string s = (string)this.ViewState["ArrowImage"];
+                if (s == null) s = "";
+                return AMenu.ToAbsolute(s);
+            }
+            set { this.ViewState["ArrowImage"] = value; }
+        }
+
+        #endregion
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            writer.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Class, "amenu");
+            if (!this.Width.IsEmpty)
+            {
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Width, this.Width.ToString());
+            }
+            // Skip defaults
+            if (!this.FontSize.IsEmpty && !AMenu.IsDefault(this.FontSize.ToString(), "12px"))
+            {
+                writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, this.FontSize.ToString());
+            }
+            AddColor(writer, HtmlTextWriterStyle.Color, this.ForeColor, "#336666");
+            AddColor(writer, HtmlTextWriterStyle.BackgroundColor, this.BackColor, "#f7f7f7");
+            AddColor(writer, HtmlTextWriterStyle.BorderColor, this.BorderColor, "#c6c6cc");
+        }
+
+        /// <summary>
+        /// Writes a color that is set and is not the default
+        /// </summary>
+        private static void AddColor(HtmlTextWriter writer, HtmlTextWriterStyle key, System.Drawing.Color color, string def)
+        {
+            if (color.IsEmpty) return;
+            string clr = System.Drawing.ColorTranslator.ToHtml(color);
+            if (!AMenu.IsDefault(clr, def))
+            {
+                writer.AddStyleAttribute(key, clr);
+            }
+        }
+
+        /// <summary>
+        /// Unit kept in the view state
+        /// </summary>
+        private Unit GetUnit(string key, Unit def)
+        {
+            object o = this.ViewState[key];
+            return (o == null) ? def : (Unit)o;
+        }
+
+        /// <summary>
+        /// Is the value the default of the stylesheet
+        /// </summary>
+        /// <returns>True when equal, ignoring case</returns>
+        public static bool IsDefault(string value, string def)
+        {
+            return string.Equals(value, def, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Rounds up to the next whole number
+        /// </summary>
+        public static double RoundUp(double d)
+        {
+            return Math.Ceiling(d);
+        }
+
+        /// <summary>
+        /// App-relative url (~/) made absolute; other urls as they are
+        /// </summary>
+        public static string ToAbsolute(string url)
+        {
+            if (string.IsNullOrEmpty(url) || !url.StartsWith("~")) return url;
+            return System.Web.VirtualPathUtility.ToAbsolute(url);
         }
     }
 }
