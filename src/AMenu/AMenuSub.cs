@@ -28,8 +28,7 @@ public class AMenuSub : WebControl, INamingContainer {
 	protected override void OnInit(EventArgs e) {
 		base.OnInit(e);
 		if (	!(Parent is MenuLink)	) {
-			string m="AMenuSub: parent is not MenuLink.";
-			throw new Exception(m);
+			throw new Exception("AMenuSub: parent is not MenuLink.");
 		}
 		ID="SubMenu";
 	}
@@ -161,8 +160,7 @@ public class AMenuSub : WebControl, INamingContainer {
 	public override void RenderBeginTag(HtmlTextWriter writer) {
 		AMenu m=GetMenu();
 		if (m == null) {
-			string xm="AMenuSub: Menu is null.";
-			throw new Exception(xm);
+			throw new Exception("AMenuSub: Menu is null.");
 		}
 
 		writer.WriteLine();
@@ -176,9 +174,9 @@ public class AMenuSub : WebControl, INamingContainer {
 		if (!String.IsNullOrEmpty(m.ArrowImage)) {
 			writer.AddAttribute("class", "arrow");
 			writer.AddAttribute("src", m.ArrowImage);
-			Unit aoun=GetImgTop(m);
-			if (!aoun.IsEmpty) {
-				writer.AddStyleAttribute("top", aoun.ToString());
+			Unit arrowTop=GetImgTop(m);
+			if (!arrowTop.IsEmpty) {
+				writer.AddStyleAttribute("top", arrowTop.ToString());
 			}
 			writer.RenderBeginTag(HtmlTextWriterTag.Img);
 			writer.RenderEndTag();
@@ -214,8 +212,7 @@ public class AMenuSub : WebControl, INamingContainer {
 	protected override void AddAttributesToRender(HtmlTextWriter writer) {
 		AMenu m=GetMenu();
 		if (m == null) {
-			string xm="AMenuSub: Menu is null.";
-			throw new Exception(xm);
+			throw new Exception("AMenuSub: Menu is null.");
 		}
 		writer.AddAttribute("id", ClientID);
 
@@ -230,8 +227,7 @@ public class AMenuSub : WebControl, INamingContainer {
 	public override void RenderEndTag(HtmlTextWriter writer) {
 		AMenu m=GetMenu();
 		if (m == null) {
-			string xm="AMenuSub: Menu is null.";
-			throw new Exception(xm);
+			throw new Exception("AMenuSub: Menu is null.");
 		}
 		writer.AddAttribute("class", "vpadding_bottom");
 		if (Width != Unit.Empty) {
@@ -281,39 +277,34 @@ public class AMenuSub : WebControl, INamingContainer {
 
 	protected Unit GetTableMarginTop(AMenu m) {
 		if (m == null) {
-			string xm="AMenuSub: Menu is null.";
-			throw new Exception(xm);
+			throw new Exception("AMenuSub: Menu is null.");
 		}
 		if (m.FontSize.IsEmpty || (m.FontSize.Type != UnitType.Pixel))
 			return Unit.Empty;
 
-		double d=1.5*((double)m.FontSize.Value)+1;
+		double d=1.5*m.FontSize.Value+1;
 		if (m.FontSize.Value < 15)
 			d=AMenu.RoundUp(d);
 		return new Unit(d.ToString()+"px");
 	}
 	protected Unit GetImgTop(AMenu m) {
 		if (m == null) {
-			string xm="AMenuSub: Menu is null.";
-			throw new Exception(xm);
+			throw new Exception("AMenuSub: Menu is null.");
 		}
 		if (m.FontSize.IsEmpty || (m.FontSize.Type != UnitType.Pixel))
 			return Unit.Empty;
 
-		double d=10;
-		double t=-((double)m.FontSize.Value+d/2);
+		double t=-(m.FontSize.Value+5);
 		return new Unit(t.ToString()+"px");
 	}
 	protected Unit GetULMarginTop(AMenu m) {
 		if (m == null) {
-			string xm="AMenuSub: Menu is null.";
-			throw new Exception(xm);
+			throw new Exception("AMenuSub: Menu is null.");
 		}
 		if (m.FontSize.IsEmpty || (m.FontSize.Type != UnitType.Pixel))
 			return Unit.Empty;
 
-		double d=3;
-		double t=-(2*(double)m.FontSize.Value+d);
+		double t=-(2*m.FontSize.Value+3);
 		return new Unit(t.ToString()+"px");
 	}
 }
