@@ -67,8 +67,7 @@ namespace qualania
             }
             if (!string.IsNullOrEmpty(ml.IconImage))
             {
-                string url = ml.IconImage;
-                writer.AddStyleAttribute(HtmlTextWriterStyle.BackgroundImage, url);
+                writer.AddStyleAttribute(HtmlTextWriterStyle.BackgroundImage, ml.IconImage);
             }
             // Link Color
             if (!m.ForeColor.IsEmpty)
